@@ -29,7 +29,7 @@ namespace Launcher
 				blurZone.Visibility = Visibility.Hidden;
 				screens.Visibility = Visibility.Hidden;
 				gamefolder.Visibility = Visibility.Hidden;
-				Navigation.Navigate(uri: new Uri(uriString: "Pages/karamba.xaml", UriKind.Relative));
+				Navigation.Navigate(source: new Uri(uriString: "Pages/karamba.xaml", UriKind.Relative));
 			}
 			else
 			{
