@@ -225,6 +225,7 @@ namespace Launcher
 
 		private void DonateIconSwitch(bool swithIcon)
 		{
+			DonateButton.SetResourceReference(Button.ContentProperty, swithIcon ? "Back" : "Donate");
 		}
 		private void Donate_Click(object sender, RoutedEventArgs e)
 		{

@@ -16,7 +16,8 @@ namespace Launcher.Tests
 		/// </summary>
 		static readonly string[] Opened =
 		{
-			"mainwindow.baml", "pages/settings.baml",
+			"mainwindow.baml", "pages/settings.baml", "pages/main.baml", "pages/karamba.baml", "pages/donate.baml",
+			"languages/russian.baml", "languages/english.baml", "languages/ukrainian.baml",
 		};
 
 		[Fact]
