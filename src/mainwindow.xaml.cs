@@ -63,6 +63,7 @@ namespace Launcher
 				EngineName.Text = cprj;
 				gameMode = ckey;
 				isGrmAvaliable = status2;
+				isxrGameDbgAvaliable = status;
 			}
 			if (!Directory.Exists(@".\datafiles\screenshots\"))
 			{

@@ -60,10 +60,10 @@ namespace Launcher.Pages {
 			mw = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
 
 
-			DataContext = this;
 			IsxrGameDbgAvaliable = mw.isxrGameDbgAvaliable;
 			// Worked out once here, from the value the main window reports at construction.
 			GameDbgVis = (IsxrGameDbgAvaliable) ? Visibility.Visible : Visibility.Collapsed;
+			DataContext = this;
 			isinit = true;
 		}
 
