@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -48,15 +49,15 @@ namespace Launcher
 					// Open answers through callbacks: the name and mode strings arrive via the two
 					// delegates, and the flags and image bytes arrive through the ref arguments
 					// and the buffers. If it throws, the defaults "NoData" and false stay in
-					// place.
+					// place and the images are left empty.
 					Open(prj => cprj = prj, lkey => ckey = lkey, ref status, ref status2, logo_buf, icon_buf, bgi_buf);
 				}
 				catch (Exception ee)
 				{
 					MessageBox.Show(messageBoxText: ee.Message);
+					logo_buf = icon_buf = bgi_buf = new byte[0];
 				}
-				// If a length came back as zero, the buffer is empty and the bitmap has no data to
-				// decode.
+				// A length of zero, or a failed Open, leaves the buffer empty, which gives no image.
 				GameLogo = byteToImage(logo_buf);
 				GameIcon.Source = byteToImage(icon_buf);
 				image.Source = byteToImage(bgi_buf);
@@ -133,10 +134,12 @@ namespace Launcher
 		#region translateFunctions
 		/// <summary>
 		/// The stream is never disposed, and with the default cache option the bitmap may read from
-		/// it later.
+		/// it later. An empty array has nothing to decode and gives null.
 		/// </summary>
 		BitmapImage byteToImage(byte[] bytes)
 		{
+			if (bytes.Length == 0)
+				return null;
 			MemoryStream stream = new MemoryStream(bytes);
 			var bitmapImage = new BitmapImage();
 			bitmapImage.BeginInit();
@@ -156,15 +159,15 @@ namespace Launcher
 			// ./languages/English.xaml.
 			dict.Source = new Uri("./languages/" + locale + ".xaml", UriKind.Relative);
 
-			// Every known language dictionary is removed before the selected one is added, so only
-			// one stays merged.
+			// For every known language, the merged dictionary with that Source is removed before the
+			// selected one is added, so only one stays merged.
 			for (int i = 0; i < LanguageBox.Items.Count; i++)
 			{
 				var tag = (LanguageBox.Items[i] as ComboBoxItem).Name;
 				oldDict.Source = new Uri("./languages/" + tag + ".xaml", UriKind.Relative);
 
 				if (oldDict != null)
-					Application.Current.Resources.MergedDictionaries.Remove(oldDict);
+					Application.Current.Resources.MergedDictionaries.Remove(Application.Current.Resources.MergedDictionaries.FirstOrDefault(merged => merged.Source == oldDict.Source));
 			}
 
 			Application.Current.Resources.MergedDictionaries.Add(dict);
