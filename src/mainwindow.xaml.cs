@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -26,7 +25,7 @@ namespace Launcher
 			// menu column, blur and folder buttons are hidden and the stub page is shown instead.
 			if (!File.Exists("bin/launcher.lbin") || !File.Exists("bin/mCore.dll")) //  Заглушка если не удалось загрузить родной запускатор.
 			{
-				menuColomn.Width = new GridLength(0);
+				menuColumn.Width = new GridLength(0);
 				blurZone.Visibility = Visibility.Hidden;
 				screens.Visibility = Visibility.Hidden;
 				gamefolder.Visibility = Visibility.Hidden;
@@ -34,23 +33,23 @@ namespace Launcher
 			}
 			else
 			{
-				string cprj = "NoData", ckey = "NoData";
-				bool status = false;    // debug status
-				bool status2 = false;   // GRM status
-				int logoen = 0, icoen = 0, bgien = 0;
+				string projectName = "NoData", mode = "NoData";
+				bool debugStatus = false;
+				bool grmStatus = false;
+				int logoLength = 0, iconLength = 0, bgiLength = 0;
 				// The native library reports each image's byte length first, so the buffers below
 				// can be allocated at exactly that size before Open fills them.
-				DataMemory(ref logoen, ref icoen, ref bgien);
-				byte[] logo_buf = new byte[logoen];
-				byte[] icon_buf = new byte[icoen];
-				byte[] bgi_buf = new byte[bgien];
+				DataMemory(ref logoLength, ref iconLength, ref bgiLength);
+				byte[] logo_buf = new byte[logoLength];
+				byte[] icon_buf = new byte[iconLength];
+				byte[] bgi_buf = new byte[bgiLength];
 				try
 				{
 					// Open answers through callbacks: the name and mode strings arrive via the two
 					// delegates, and the flags and image bytes arrive through the ref arguments
 					// and the buffers. If it throws, the defaults "NoData" and false stay in
 					// place and the images are left empty.
-					Open(prj => cprj = prj, lkey => ckey = lkey, ref status, ref status2, logo_buf, icon_buf, bgi_buf);
+					Open(prj => projectName = prj, lkey => mode = lkey, ref debugStatus, ref grmStatus, logo_buf, icon_buf, bgi_buf);
 				}
 				catch (Exception ee)
 				{
@@ -61,14 +60,14 @@ namespace Launcher
 				GameLogo = byteToImage(logo_buf);
 				GameIcon.Source = byteToImage(icon_buf);
 				image.Source = byteToImage(bgi_buf);
-				EngineName.Text = cprj;
-				gameMode = ckey;
-				isGrmAvaliable = status2;
-				isxrGameDbgAvaliable = status;
+				EngineName.Text = projectName;
+				gameMode = mode;
+				isGrmAvaliable = grmStatus;
+				isxrGameDbgAvaliable = debugStatus;
 			}
 			if (!Directory.Exists(@".\datafiles\screenshots\"))
 			{
-				CreenShotsButton.IsEnabled = false;
+				ScreenShotsButton.IsEnabled = false;
 			}
 			Navigation.Visibility = Visibility.Visible;
 
@@ -140,10 +139,9 @@ namespace Launcher
 		{
 			if (bytes.Length == 0)
 				return null;
-			MemoryStream stream = new MemoryStream(bytes);
 			var bitmapImage = new BitmapImage();
 			bitmapImage.BeginInit();
-			bitmapImage.StreamSource = stream;
+			bitmapImage.StreamSource = new MemoryStream(bytes);
 			bitmapImage.EndInit();
 			return bitmapImage;
 		}
@@ -174,11 +172,11 @@ namespace Launcher
 			Properties.Settings.Default.SLanguage = LanguageBox.SelectedIndex;
 			Properties.Settings.Default.Save();
 		}
-		private void Rectangle_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void Close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			Close();
 		}
-		private void Rectangle_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
+		private void Minimize_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			this.WindowState = WindowState.Minimized;
 		}
@@ -222,14 +220,14 @@ namespace Launcher
 		{
 			Process.Start("explorer.exe", ".\\");
 		}
-		private void Screenshoots_Click(object sender, RoutedEventArgs e)
+		private void Screenshots_Click(object sender, RoutedEventArgs e)
 		{
 			Process.Start("explorer.exe", @".\datafiles\screenshots\");
 		}
 
-		private void DonateIconSwitch(bool swithIcon)
+		private void DonateIconSwitch(bool switchIcon)
 		{
-			DonateButton.SetResourceReference(Button.ContentProperty, swithIcon ? "Back" : "Donate");
+			DonateButton.SetResourceReference(Button.ContentProperty, switchIcon ? "Back" : "Donate");
 		}
 		private void Donate_Click(object sender, RoutedEventArgs e)
 		{
@@ -269,31 +267,29 @@ namespace Launcher
 				);
 			}
 
-			Storyboard element = new Storyboard();
-			Duration time = new Duration(TimeSpan.FromSeconds(0.5));
-			CubicEase easing = new CubicEase { EasingMode = EasingMode.EaseOut };
-			DoubleAnimation mask_width_a = new DoubleAnimation() { EasingFunction = easing, Duration = time };
-			Timeline.SetDesiredFrameRate(mask_width_a, 60);
-			element.Children.Add(mask_width_a);
+			Storyboard storyboard = new Storyboard();
+			DoubleAnimation menuWidthAnimation = new DoubleAnimation() { EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut }, Duration = TimeSpan.FromSeconds(0.5) };
+			Timeline.SetDesiredFrameRate(menuWidthAnimation, 60);
+			storyboard.Children.Add(menuWidthAnimation);
 			// This reads the opacity as it is when the click happens. The animations started above
 			// have not changed it yet, so 0.0 means the menu is reopening and widens to 250, and
 			// otherwise it shrinks to 0.
 			if (blurZone.Opacity == 0.0)
 			{
-				mask_width_a.From = menuColomn.ActualWidth;
-				mask_width_a.To = 250;
+				menuWidthAnimation.From = menuColumn.ActualWidth;
+				menuWidthAnimation.To = 250;
 			}
 			else
 			{
-				mask_width_a.From = menuColomn.ActualWidth;
-				mask_width_a.To = 0;
+				menuWidthAnimation.From = menuColumn.ActualWidth;
+				menuWidthAnimation.To = 0;
 			}
 
-			Storyboard.SetTarget(mask_width_a, menuColomn);
+			Storyboard.SetTarget(menuWidthAnimation, menuColumn);
 			// MaxWidth is animated rather than Width, so the column's declared Width of 250 stays
 			// as it is.
-			Storyboard.SetTargetProperty(mask_width_a, new PropertyPath("(ColumnDefinition.MaxWidth)"));
-			element.Begin();
+			Storyboard.SetTargetProperty(menuWidthAnimation, new PropertyPath("(ColumnDefinition.MaxWidth)"));
+			storyboard.Begin();
 		}
 	}
 }
