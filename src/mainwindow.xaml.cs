@@ -62,8 +62,8 @@ namespace Launcher
 				image.Source = byteToImage(bgi_buf);
 				EngineName.Text = projectName;
 				gameMode = mode;
-				isGrmAvaliable = grmStatus;
-				isxrGameDbgAvaliable = debugStatus;
+				isGrmAvailable = grmStatus;
+				isxrGameDbgAvailable = debugStatus;
 			}
 			if (!Directory.Exists(@".\datafiles\screenshots\"))
 			{
@@ -113,8 +113,8 @@ namespace Launcher
 
 		public delegate void ResponseDelegate(string s);
 		public ImageSource GameLogo;
-		public bool isGrmAvaliable;
-		public bool isxrGameDbgAvaliable;
+		public bool isGrmAvailable;
+		public bool isxrGameDbgAvailable;
 		#endregion
 
 		public CR_Animation GetAnimator()

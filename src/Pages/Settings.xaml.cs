@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Launcher.Properties;
 
 namespace Launcher.Pages {
 	public partial class Settings : Page {
@@ -16,7 +15,7 @@ namespace Launcher.Pages {
 		/// </summary>
 		bool isinit = false;
 
-		public bool IsxrGameDbgAvaliable { get; set; }
+		public bool IsxrGameDbgAvailable { get; set; }
 		public Visibility GameDbgVis { get; set; }
 		
 		private void DeleteCallBacksFromComboBoxes() { 
@@ -60,24 +59,24 @@ namespace Launcher.Pages {
 			mw = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
 
 
-			IsxrGameDbgAvaliable = mw.isxrGameDbgAvaliable;
+			IsxrGameDbgAvailable = mw.isxrGameDbgAvailable;
 			// Worked out once here, from the value the main window reports at construction.
-			GameDbgVis = (IsxrGameDbgAvaliable) ? Visibility.Visible : Visibility.Collapsed;
+			GameDbgVis = (IsxrGameDbgAvailable) ? Visibility.Visible : Visibility.Collapsed;
 			DataContext = this;
 			isinit = true;
 		}
 
 		void GUIButtonsSelect() {
-			string stdfon = "#FF212942";
-			string astdfon = "#FF3D4767";
+			string normalBackground = "#FF212942";
+			string selectedBackground = "#FF3D4767";
 			int val = (int)Launcher.Properties.Settings.Default["SGrPresset"];
 			// Any stored value outside 0..3 is shown as custom, so exactly one preset border is
 			// always highlighted.
 			if (val < 0 || val > 3) { val = 3; }
-			_CPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 3) ? astdfon : stdfon));
-			_HPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 2) ? astdfon : stdfon));
-			_MPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 1) ? astdfon : stdfon));
-			_LPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 0) ? astdfon : stdfon));
+			_CPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 3) ? selectedBackground : normalBackground));
+			_HPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 2) ? selectedBackground : normalBackground));
+			_MPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 1) ? selectedBackground : normalBackground));
+			_LPresset.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((val == 0) ? selectedBackground : normalBackground));
 		}
 
 		/// <summary>
@@ -87,15 +86,15 @@ namespace Launcher.Pages {
 		/// </summary>
 		void GPreSetup() {
 			// low min
-			Launcher.Properties.Settings.Default["Cps_lod_textures"] = (int)0;
-			Launcher.Properties.Settings.Default["Cscreen"] = (int)0;
+			Launcher.Properties.Settings.Default["Cps_lod_textures"] = 0;
+			Launcher.Properties.Settings.Default["Cscreen"] = 0;
 			Launcher.Properties.Settings.Default["Cr_detail_density"] = 1;
 			Launcher.Properties.Settings.Default["Cr_detail_radius"] = 3;
 			Launcher.Properties.Settings.Default["Cr_detail_height"] = 3;
-			Launcher.Properties.Settings.Default["Cr_shadows"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_ao_quality"] = (int)0;
-			Launcher.Properties.Settings.Default["Ctess_quality"] = (int)0;
+			Launcher.Properties.Settings.Default["Cr_shadows"] = 0;
+			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = 0;
+			Launcher.Properties.Settings.Default["Cr_ao_quality"] = 0;
+			Launcher.Properties.Settings.Default["Ctess_quality"] = 0;
 			Launcher.Properties.Settings.Default["_r_ssao_enable"] = false;
 			Launcher.Properties.Settings.Default["_r_tessellation"] = false;
 			Launcher.Properties.Settings.Default["_r_motion_blur"] = false;
@@ -116,13 +115,13 @@ namespace Launcher.Pages {
 			//low norm
 			GPreSetup();
 
-			Launcher.Properties.Settings.Default["Cps_lod_textures"] = (int)0;
+			Launcher.Properties.Settings.Default["Cps_lod_textures"] = 0;
 			Launcher.Properties.Settings.Default["Cr_detail_density"] = 1;
-			Launcher.Properties.Settings.Default["Cscreen"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_shadows"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_ao_quality"] = (int)0;
-			Launcher.Properties.Settings.Default["Ctess_quality"] = (int)0;
+			Launcher.Properties.Settings.Default["Cscreen"] = 0;
+			Launcher.Properties.Settings.Default["Cr_shadows"] = 0;
+			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = 0;
+			Launcher.Properties.Settings.Default["Cr_ao_quality"] = 0;
+			Launcher.Properties.Settings.Default["Ctess_quality"] = 0;
 
 			Launcher.Properties.Settings.Default["_r_ssao_enable"] = false;
 
@@ -148,13 +147,13 @@ namespace Launcher.Pages {
 		void GMedSetup() {
 			GPreSetup();
 
-			Launcher.Properties.Settings.Default["Cps_lod_textures"] = (int)0;
+			Launcher.Properties.Settings.Default["Cps_lod_textures"] = 0;
 			Launcher.Properties.Settings.Default["Cr_detail_density"] = 2;
-			Launcher.Properties.Settings.Default["Cscreen"] = (int)0;
-			Launcher.Properties.Settings.Default["Cr_shadows"] = (int)1;
-			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = (int)1;
-			Launcher.Properties.Settings.Default["Cr_ao_quality"] = (int)1;
-			Launcher.Properties.Settings.Default["Ctess_quality"] = (int)0;
+			Launcher.Properties.Settings.Default["Cscreen"] = 0;
+			Launcher.Properties.Settings.Default["Cr_shadows"] = 1;
+			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = 1;
+			Launcher.Properties.Settings.Default["Cr_ao_quality"] = 1;
+			Launcher.Properties.Settings.Default["Ctess_quality"] = 0;
 
 			Launcher.Properties.Settings.Default["_r_ssao_enable"] = true;
 
@@ -177,16 +176,16 @@ namespace Launcher.Pages {
 		/// High differs from medium in Cr_shadows, Cr_sun_shafts and Cr_ao_quality (2 instead of 1)
 		/// and turns both SSR options on.
 		/// </summary>
-		void GHightSetup() {
+		void GHighSetup() {
 			GPreSetup();
 
-			Launcher.Properties.Settings.Default["Cps_lod_textures"] = (int)0;
-			Launcher.Properties.Settings.Default["Cscreen"] = (int)0;
+			Launcher.Properties.Settings.Default["Cps_lod_textures"] = 0;
+			Launcher.Properties.Settings.Default["Cscreen"] = 0;
 			Launcher.Properties.Settings.Default["Cr_detail_density"] = 2;
-			Launcher.Properties.Settings.Default["Cr_shadows"] = (int)2;
-			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = (int)2;
-			Launcher.Properties.Settings.Default["Cr_ao_quality"] = (int)2;
-			Launcher.Properties.Settings.Default["Ctess_quality"] = (int)0;
+			Launcher.Properties.Settings.Default["Cr_shadows"] = 2;
+			Launcher.Properties.Settings.Default["Cr_sun_shafts"] = 2;
+			Launcher.Properties.Settings.Default["Cr_ao_quality"] = 2;
+			Launcher.Properties.Settings.Default["Ctess_quality"] = 0;
 			Launcher.Properties.Settings.Default["_r_ssao_enable"] = true;
 			Launcher.Properties.Settings.Default["_r_tessellation"] = false;
 			Launcher.Properties.Settings.Default["_r_motion_blur"] = false;
@@ -221,7 +220,7 @@ namespace Launcher.Pages {
 					GMedSetup();
 					break;
 				case 2:
-					GHightSetup();
+					GHighSetup();
 					break;
 				default:
 					GUIButtonsSelect();
